@@ -156,7 +156,7 @@ public static class Program
                 Console.WriteLine(usage);
                 continue;
             }
-            Player.Run(1f);
+            Player.Run();
             show();
         }
     }
