@@ -169,6 +169,7 @@ public class GameManage : MonoBehaviour
             var am = new Material(Shader.Find("Mobile/Particles/Alpha Blended"));
             var at = LevelManage.Instance.textureList[LevelManage.Instance.levelNextMaterial];
             am.mainTexture = at;
+            Destroy(hit.transform.parent.Find("Explore").gameObject.GetComponent<ParticleSystemRenderer>().material);
             hit.transform.parent.Find("Explore").gameObject.GetComponent<ParticleSystemRenderer>().material = am;
 
             // The piece is reparented before the count below, so the child count includes it.

@@ -215,9 +215,8 @@ public class LevelManage : MonoBehaviour
 
         for (int j = 0; j < levelNum + 1; j++)
         {
-            // This is a substring test on the comma list, so when levelNum is 10 or more, "1" also
-            // matches "10".
-            if (cookup.Contains(j.ToString()))
+            // Each slot is matched as a whole entry of the comma list, so "1" does not match "10".
+            if (("," + cookup).Contains("," + j + ","))
             {
                 var cookupOK = transform.Find("level" + levelNum).GetChild(j).gameObject;
                 cookupOK.name = "cookup" + j + "_" + levelNum;
@@ -228,7 +227,7 @@ public class LevelManage : MonoBehaviour
                 GameManage.Instance.cookupList[j] = cookupOK1;
             }
 
-            if (cook.Contains(j.ToString()))
+            if (("," + cook).Contains("," + j + ","))
             {
                 var cookupOK = transform.Find("level" + levelNum).GetChild(j).gameObject;
                 cookupOK.name = "cook" + j + "_" + levelNum;

@@ -23,8 +23,8 @@ namespace UnityEngine
             return copy;
         }
 
-        /// <summary>Takes effect at the end of the frame, or t seconds later.</summary>
-        public static void Destroy(GameObject obj, float t = 0f)
+        /// <summary>Takes effect at the end of the frame, or t seconds later. Only a game object holds anything to release.</summary>
+        public static void Destroy(Object obj, float t = 0f)
         {
             Player.destroys.Add((obj, Player.time + t));
         }
@@ -185,7 +185,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> live = new List<MonoBehaviour>();
         internal static readonly List<(MonoBehaviour owner, IEnumerator routine, float at)> routines = new List<(MonoBehaviour, IEnumerator, float)>();
         internal static readonly List<DG.Tweening.Tween> tweens = new List<DG.Tweening.Tween>();
-        internal static readonly List<(GameObject obj, float at)> destroys = new List<(GameObject, float)>();
+        internal static readonly List<(Object obj, float at)> destroys = new List<(Object, float)>();
 
         /// <summary>Something waits to run: an Awake, a coroutine, a tween or a Destroy.</summary>
         public static bool Busy => waking.Count + routines.Count + tweens.Count + destroys.Count > 0;
@@ -228,7 +228,7 @@ namespace UnityEngine
             foreach (var d in destroys.Where(d => d.at <= time).ToList())
             {
                 destroys.Remove(d);
-                d.obj.Remove();
+                (d.obj as GameObject)?.Remove();
             }
         }
 
