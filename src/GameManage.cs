@@ -169,8 +169,9 @@ public class GameManage : MonoBehaviour
             var am = new Material(Shader.Find("Mobile/Particles/Alpha Blended"));
             var at = LevelManage.Instance.textureList[LevelManage.Instance.levelNextMaterial];
             am.mainTexture = at;
-            Destroy(hit.transform.parent.Find("Explore").gameObject.GetComponent<ParticleSystemRenderer>().material);
-            hit.transform.parent.Find("Explore").gameObject.GetComponent<ParticleSystemRenderer>().material = am;
+            var explore = hit.transform.parent.Find("Explore").gameObject.GetComponent<ParticleSystemRenderer>();
+            Destroy(explore.material);
+            explore.material = am;
 
             // The piece is reparented before the count below, so the child count includes it.
             BoxCook.transform.GetChild(0).transform.parent = hit;
