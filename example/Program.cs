@@ -94,7 +94,7 @@ public static class Scenes
         ui.SettingUI.SetActive(false);
         ui.GameOverUI = new GameObject("GameOverUI");
         ui.GameOverUI.SetActive(false);
-        ui.MumericalText = new GameObject("Mumerical").AddComponent<Text>();
+        ui.NumericalText = new GameObject("Numerical").AddComponent<Text>();
 
         new GameObject("ScoreManage").AddComponent<ScoreManage>().nextLevelScore = 10;
 
@@ -198,7 +198,7 @@ public static class Program
         var offered = game.BoxCook.transform.childCount > 0 ? game.BoxCook.transform.GetChild(0).name : "-";
         Console.WriteLine("offered " + offered + ", next " + LevelManage.Instance.NextLeve.GetComponent<SpriteRenderer>().sprite.name);
         Console.WriteLine("boxes " + string.Join(" ", game.BoxCookBtnList.Select(b => "[" + b + "]")));
-        Console.WriteLine("score " + game.TimeText.text + ", level " + ScoreManage.Instance.levelNumber + ", progress " + UIManage.Instance.MumericalText.text);
+        Console.WriteLine("score " + game.TimeText.text + ", level " + ScoreManage.Instance.levelNumber + ", progress " + UIManage.Instance.NumericalText.text);
         if (UIManage.Instance.GameOverUI.activeSelf)
         {
             Console.WriteLine("game over");

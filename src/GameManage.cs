@@ -362,7 +362,7 @@ public class GameManage : MonoBehaviour
             ScoreManage.Instance.score = score;
             TimeText.text = ScoreManage.Instance.score.ToString();
         }
-        UIManage.Instance.ShowMumerical(ScoreManage.Instance.nextLevelScore, ScoreManage.Instance.score);
+        UIManage.Instance.ShowNumerical(ScoreManage.Instance.nextLevelScore, ScoreManage.Instance.score);
         LevelManage.Instance.CreateLevels();
     }
 

@@ -9,7 +9,7 @@ public class UIManage : MonoBehaviour
     public GameObject SettingUI;
     public GameObject GameOverUI;
 
-    public Text MumericalText;
+    public Text NumericalText;
 
     public static UIManage Instance { get; private set; }
 
@@ -32,8 +32,8 @@ public class UIManage : MonoBehaviour
     /// <summary>
     /// Shows the score against the score the next level needs, for example "3/10".
     /// </summary>
-    public void ShowMumerical(int nextLevelScore, int score)
+    public void ShowNumerical(int nextLevelScore, int score)
     {
-        MumericalText.text = score + "/" + nextLevelScore;
+        NumericalText.text = score + "/" + nextLevelScore;
     }
 }

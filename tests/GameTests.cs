@@ -149,7 +149,7 @@ public class GameTests
         Tap(0);
         Assert.Equal(4, ScoreManage.Instance.levelNumber);
         Assert.Equal("0", game.TimeText.text);
-        Assert.Equal("0/1", UIManage.Instance.MumericalText.text);
+        Assert.Equal("0/1", UIManage.Instance.NumericalText.text);
         Assert.Equal(1, Heard("levelup"));
         Assert.Contains("ad: interstitial", output.ToString());
 
