@@ -72,7 +72,7 @@ public class GameManage : MonoBehaviour
                 {
                     // Input is locked from here until the piece either lands
                     // (LevelManage.CreateLevels re-enables it after the next piece appears) or
-                    // bounces back in Ses.
+                    // bounces back in ApplyDrop.
                     isClick = false;
                     isOk = true;
 
@@ -107,7 +107,7 @@ public class GameManage : MonoBehaviour
                             normalList[normalListID];
                     }
 
-                    // Ses runs only after the punch finishes, so the piece is reparented and
+                    // ApplyDrop runs only after the punch finishes, so the piece is reparented and
                     // scored once the box animation settles.
                     hit.collider.transform.parent.DOPunchScale(Vector3.one * 0.2f, 0.2f, 10, 1).OnComplete(delegate ()
                     {
@@ -118,7 +118,7 @@ public class GameManage : MonoBehaviour
                             hit.transform.GetChild(i).localScale = Vector3.one * 0.9f;
                         }
 
-                        Ses(isOk, hit.collider.transform);
+                        ApplyDrop(isOk, hit.collider.transform);
                     }
                     );
 
@@ -152,7 +152,7 @@ public class GameManage : MonoBehaviour
     /// Applies the result of a drop. On success it records the piece, adds score and clears the box
     /// when it is full. On failure it plays an error sound and sends the piece back.
     /// </summary>
-    public void Ses(bool isOk, Transform hit)
+    public void ApplyDrop(bool isOk, Transform hit)
     {
         if (isOk)
         {
@@ -160,18 +160,17 @@ public class GameManage : MonoBehaviour
 
             // Box objects are named "BoxCook1", "BoxCookN" and so on, so "BoxCook3" maps to index
             // 2 of BoxCookBtnList.
-            var bBookCookList = int.Parse(hit.parent.name.Replace("BoxCook", "")) - 1;
+            var boxIndex = int.Parse(hit.parent.name.Replace("BoxCook", "")) - 1;
 
             // Each box's entry in BoxCookBtnList is a '|'-separated list of piece names, for
             // example "a_3|b_3|". Opportunity reads this list.
-            BoxCookBtnList[bBookCookList] = BoxCookBtnList[bBookCookList] + BoxCook.transform.GetChild(0).name+"|";
+            BoxCookBtnList[boxIndex] = BoxCookBtnList[boxIndex] + BoxCook.transform.GetChild(0).name+"|";
 
-            var am = new Material(Shader.Find("Mobile/Particles/Alpha Blended"));
-            var at = LevelManage.Instance.textureList[LevelManage.Instance.levelNextMaterial];
-            am.mainTexture = at;
+            var exploreMaterial = new Material(Shader.Find("Mobile/Particles/Alpha Blended"));
+            exploreMaterial.mainTexture = LevelManage.Instance.textureList[LevelManage.Instance.levelNextMaterial];
             var explore = hit.transform.parent.Find("Explore").gameObject.GetComponent<ParticleSystemRenderer>();
             Destroy(explore.material);
-            explore.material = am;
+            explore.material = exploreMaterial;
 
             // The piece is reparented before the count below, so the child count includes it.
             BoxCook.transform.GetChild(0).transform.parent = hit;
@@ -182,7 +181,7 @@ public class GameManage : MonoBehaviour
             if (i.ToString() == hit.transform.GetChild(0).name.Split('_')[1])
             {
                 SoundManager.Instance.PlaySound(SoundManager.Instance.explode, true, 0.5f);
-                BoxCookBtnList[bBookCookList] = "";
+                BoxCookBtnList[boxIndex] = "";
                 // A full box scores 5, and its pieces go back into LevelManage's pool of pieces
                 // that can be offered.
                 StartCoroutine(ShowAddIE(5));
