@@ -163,7 +163,7 @@ public class GameManage : MonoBehaviour
             var boxIndex = int.Parse(hit.parent.name.Replace("BoxCook", "")) - 1;
 
             // Each box's entry in BoxCookBtnList is a '|'-separated list of piece names, for
-            // example "a_3|b_3|". Opportunity reads this list.
+            // example "a_3|b_3|". CheckGameOver reads this list.
             BoxCookBtnList[boxIndex] = BoxCookBtnList[boxIndex] + BoxCook.transform.GetChild(0).name+"|";
 
             var exploreMaterial = new Material(Shader.Find("Mobile/Particles/Alpha Blended"));
@@ -241,14 +241,12 @@ public class GameManage : MonoBehaviour
 
     /// <summary>
     /// Returns true, and starts the game-over sequence, only when every box is non-empty and none
-    /// can take Level. Any empty box, or a box of the same kind that lacks this exact piece,
+    /// can take levelObject. Any empty box, or a box of the same kind that lacks this exact piece,
     /// returns false.
     /// </summary>
-    public bool Opportunity(GameObject Level)
+    public bool CheckGameOver(GameObject levelObject)
     {
-        bool isOpportunity = true;
-
-        var levelName = Level.name.Split('_')[1];
+        var levelName = levelObject.name.Split('_')[1];
 
         for (int i = 0; i < BoxCookBtnList.Count; i++)
         {
@@ -258,19 +256,16 @@ public class GameManage : MonoBehaviour
                 return false;
             }
             else if (BoxCookBtnList[i].Split('|')[0].Split('_')[1] == levelName
-                     && BoxCookBtnList[i].IndexOf(Level.name) <= -1)
+                     && BoxCookBtnList[i].IndexOf(levelObject.name) <= -1)
             {
                 return false;
             }
         }
 
 
-        if (isOpportunity)
-        {
-            StartCoroutine(GameOverER());
-        }
+        StartCoroutine(GameOverER());
 
-        return isOpportunity;
+        return true;
     }
 
     /// <summary>

@@ -132,8 +132,7 @@ public class LevelManage : MonoBehaviour
         RangeLevel();
 
         // Checked after spawning, so the game ends as soon as the new piece has nowhere to go.
-        var isOpportunity = GameManage.Instance.Opportunity(levelObject);
-        if (isOpportunity)
+        if (GameManage.Instance.CheckGameOver(levelObject))
         {
             Debug.Log("Game Over");
         }

@@ -244,16 +244,16 @@ public class GameTests
     }
 
     [Fact]
-    public void OpportunityLooksForAnEmptyBoxOrOneOfTheKindThatLacksThePiece()
+    public void CheckGameOverLooksForAnEmptyBoxOrOneOfTheKindThatLacksThePiece()
     {
         var game = Play();
         var piece = LevelManage.Instance.transform.Find("b_2").gameObject;
         game.BoxCookBtnList = new List<string> { "a_1|", "a_3|", "", "a_4|" };
-        Assert.False(game.Opportunity(piece));
+        Assert.False(game.CheckGameOver(piece));
         game.BoxCookBtnList = new List<string> { "a_1|", "a_2|", "a_3|", "a_4|" };
-        Assert.False(game.Opportunity(piece));
+        Assert.False(game.CheckGameOver(piece));
         game.BoxCookBtnList = new List<string> { "a_1|", "a_2|b_2|", "a_3|", "a_4|" };
-        Assert.True(game.Opportunity(piece));
+        Assert.True(game.CheckGameOver(piece));
     }
 
     [Fact]
