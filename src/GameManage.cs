@@ -134,7 +134,7 @@ public class GameManage : MonoBehaviour
                         {
                             hit.collider.transform.parent.Find("BoxCookBG1").
                         DOPunchScale(Vector3.one, 0.1f, 10, 1);
-                        }); ;
+                        });
 
                     BoxCook.transform.parent.Find("BoxCookBG").
                         GetComponent<SpriteRenderer>().DOFade(0f, 0.1f).OnComplete(delegate ()
@@ -293,12 +293,12 @@ public class GameManage : MonoBehaviour
     /// Floats a "+N" label up from the box and hides it again. A value above 1 is drawn larger and
     /// in yellow, then reset to white.
     /// </summary>
-    public void ShowAddST(GameObject hit, int stxt)
+    public void ShowAddST(GameObject hit, int addScore)
     {
         var addST = hit.transform.parent.Find("AddSourcText").gameObject;
 
-        addST.GetComponent<TextMesh>().text = "+" + stxt;
-        addST.gameObject.SetActive(true);
+        addST.GetComponent<TextMesh>().text = "+" + addScore;
+        addST.SetActive(true);
         addST.transform.DOMoveY(hit.transform.position.y + 3, 0.3f).
             OnStepComplete(delegate ()
             {
@@ -309,7 +309,7 @@ public class GameManage : MonoBehaviour
                         addST.transform.DOMoveY(hit.transform.position.y, 0.3f);
                     });
             });
-        if (stxt > 1)
+        if (addScore > 1)
         {
             addST.GetComponent<TextMesh>().color = Color.yellow;
             addST.transform.DOScale(Vector3.one * 0.3f, 1).

@@ -53,9 +53,9 @@ public class GamesManage : MonoBehaviour
         {
 
             // While isMoving is set, a new move tween starts every frame.
-            mb.gameObject.transform.DOMove(new Vector3(0, 300, -1), 0.1f).OnComplete(delegate ()
+            mb.transform.DOMove(new Vector3(0, 300, -1), 0.1f).OnComplete(delegate ()
             {
-                mb.gameObject.transform.parent = this.UPBoxCook.transform;
+                mb.transform.parent = this.UPBoxCook.transform;
             });
 
         }
