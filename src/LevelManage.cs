@@ -47,11 +47,11 @@ public class LevelManage : MonoBehaviour
         // on the pool holds these children, not the prefabs.
         for (int j = 0; j < levelList.Count; j++)
         {
-            GameObject a = Instantiate(levelList[j], Vector3.one, Quaternion.identity);
+            GameObject copy = Instantiate(levelList[j], Vector3.one, Quaternion.identity);
 
-            a.transform.parent = gameObject.transform;
+            copy.transform.parent = gameObject.transform;
 
-            a.transform.name = a.transform.name.Replace("(Clone)", "");
+            copy.transform.name = copy.transform.name.Replace("(Clone)", "");
         }
     }
 
@@ -157,8 +157,8 @@ public class LevelManage : MonoBehaviour
                 // For example, at level 0 only templates 0 and 1 are used, so 6 templates give 0,
                 // 1, 0, 1, 0, 1.
                 var nextLevelChild = i % levelNextCount(ScoreManage.Instance.levelNumber);
-                var j = this.gameObject.transform.GetChild(nextLevelChild).gameObject;
-                levelList.Add(j);
+                var template = this.gameObject.transform.GetChild(nextLevelChild).gameObject;
+                levelList.Add(template);
             }
         }
 
@@ -217,24 +217,24 @@ public class LevelManage : MonoBehaviour
             // Each slot is matched as a whole entry of the comma list, so "1" does not match "10".
             if (("," + cookup).Contains("," + j + ","))
             {
-                var cookupOK = transform.Find("level" + levelNum).GetChild(j).gameObject;
-                cookupOK.name = "cookup" + j + "_" + levelNum;
-                cookupOK.tag = "cookup";
-                var cookupOK1 = Instantiate(cookupOK, new Vector3(0, 300, 0), Quaternion.identity);
-                cookupOK1.transform.localEulerAngles = new Vector3(0, 0, levelAngle);
-                cookupOK1.transform.parent = BoxCook.transform;
-                GameManage.Instance.cookupList[j] = cookupOK1;
+                var part = transform.Find("level" + levelNum).GetChild(j).gameObject;
+                part.name = "cookup" + j + "_" + levelNum;
+                part.tag = "cookup";
+                var piece = Instantiate(part, new Vector3(0, 300, 0), Quaternion.identity);
+                piece.transform.localEulerAngles = new Vector3(0, 0, levelAngle);
+                piece.transform.parent = BoxCook.transform;
+                GameManage.Instance.cookupList[j] = piece;
             }
 
             if (("," + cook).Contains("," + j + ","))
             {
-                var cookupOK = transform.Find("level" + levelNum).GetChild(j).gameObject;
-                cookupOK.name = "cook" + j + "_" + levelNum;
-                cookupOK.tag = "cook";
-                var cookupOK1 = Instantiate(cookupOK, new Vector3(0, -300, -1), Quaternion.identity);
-                cookupOK1.transform.localEulerAngles = new Vector3(0, 0, levelAngle);
-                cookupOK1.transform.parent = BoxCook.transform;
-                GameManage.Instance.cookList[j] = cookupOK1;
+                var part = transform.Find("level" + levelNum).GetChild(j).gameObject;
+                part.name = "cook" + j + "_" + levelNum;
+                part.tag = "cook";
+                var piece = Instantiate(part, new Vector3(0, -300, -1), Quaternion.identity);
+                piece.transform.localEulerAngles = new Vector3(0, 0, levelAngle);
+                piece.transform.parent = BoxCook.transform;
+                GameManage.Instance.cookList[j] = piece;
             }
 
 
